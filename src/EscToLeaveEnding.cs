@@ -1,0 +1,38 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class EscToLeaveEnding : MonoBehaviour
+{
+	public bool AllowSpace = false;
+	public bool playblip = true;
+
+	// Use this for initialization
+	void Start ()
+	{
+	}
+	
+	static Dictionary<string, int> ao;
+
+	// Update is called once per frame
+	float time = 0;
+	void Update ()
+	{
+		time += Time.deltaTime;
+		if (time < 1.5f) return;
+
+		if ((AllowSpace && Input.GetButtonDown ("Action")) || (Input.GetKeyDown (KeyCode.Escape) )) {
+			SoundEffectManager.Play (SoundEffectManager.Sample.syncsmall);
+			FadeAndLoadLevel.Capture ();
+			iTween.Stop();
+			switch (Application.loadedLevelName)
+			{
+			case "Universe_LevelSelect":
+				Application.LoadLevelAsync ("Universe");
+				break;
+			default:
+				Application.LoadLevelAsync ("TitleScene");
+				break;
+			}
+		}
+	}
+}
