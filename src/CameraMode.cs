@@ -19,6 +19,8 @@ public class CameraConfig
 		Follow_Map,
 		Balanced_Map_Follow_Lookat,
 		Balanced_Follow_Editor,
+		Orbit,
+		Default,
 	}
 	public bool fixposition;
 	public bool fixrotation;

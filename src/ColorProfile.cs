@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Reflection;
 using System.Linq;
+using Utility;
 
 
 [Serializable]

@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Position;
-using Triple;
+using static Position;
+using static Triple;
 using Utility;
 
 
@@ -808,14 +808,14 @@ public class Whale : EntityController
 		{
 			MeshFilter mf = meshchild.GetComponent<MeshFilter>();
 			if(mf)
-				Destroy(mf.sharedMesh);
+				Object.Destroy(mf.sharedMesh);
 			
 		}
 		if(meshchild_collar != null)
 		{
 			MeshFilter mfc = meshchild_collar.GetComponent<MeshFilter>();
 			if(mfc)
-				Destroy(mfc.sharedMesh);
+				Object.Destroy(mfc.sharedMesh);
 		}
 
 	}

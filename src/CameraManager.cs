@@ -1,0 +1,5 @@
+// the camera's shared state
+public class CameraManager
+{
+	public static float transitiontime;
+}
