@@ -7,10 +7,19 @@ using System.IO;
 using System.Reflection;
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
 	static readonly Dictionary<string, Action> table = new Dictionary<string, Action> {
 		{ "MainScene", () => LevelScene(false) },
+		{ "EditorScene", EditorScene },
+		{ "Intro", Intro },
+		{ "TitleScene", TitleScene },
+		{ "TitleScene_NewGameConfirm", TitleScene_NewGameConfirm },
+		{ "TitleScene_Demo", TitleScene_Demo },
+		{ "Credit", Credit },
+		{ "Universe", Universe },
+		{ "Universe_LevelSelect", Universe_LevelSelect },
+		{ "Ending2_Demo", Ending2_Demo },
 	};
 
 	// registers the assets and the scene builder; call once a run, after EngineHost.Reset in tests
