@@ -13,7 +13,7 @@ public class PlayLevelTests
 		string output = HostRun.Run("--pref", "targetlevel=level1", "MainScene");
 		Assert.Contains("music: larva", output);
 		Assert.Contains("Ball (1.0, 1.0, 1.0)", output);
-		Assert.Contains("Entities_Static/BallSlot (1.0, 1.0, 3.0)", output);
+		Assert.Contains("Entities_Static/BallSlot (1.0, -1.0, 4.0)", output);
 		Assert.Contains("entity=Player face ((0,0,0),Up)", output);
 		Assert.False(VoxelEditor.editmode);
 		Assert.Equal(0.051f, RenderSettings.fogDensity, 3);
@@ -50,9 +50,12 @@ public class PlayLevelTests
 	[Fact]
 	public void PushingBallsAndFailingIntoTheVoid()
 	{
-		string output = HostRun.Run("--pref", "targetlevel=level1", "MainScene", "right", "up");
-		Assert.Contains("sound: push", output);
-		Assert.Equal(new Triple(1, 1, 2), HostRun.Voxel.level.GetEntsOfType(typeof(Ball))[0].position.volume.location);
+		// the first ball pushes the second along a chain; it falls down the step at the row's end
+		string output = HostRun.Run("--pref", "targetlevel=level1", "MainScene", "right", "up", "up");
+		Assert.Contains("sound: hit", output);
+		List<EntityData> balls = HostRun.Voxel.level.GetEntsOfType(typeof(Ball));
+		Assert.Equal(new Triple(1, 1, 3), balls[0].position.volume.location);
+		Assert.Equal(new Triple(1, -1, 4), balls[1].position.volume.location);
 		Assert.False(HostRun.Voxel.level.failed);
 
 		output = HostRun.Run("--pref", "targetlevel=level1", "MainScene", "up", "right");
@@ -86,10 +89,11 @@ public class PlayLevelTests
 	{
 		HostRun.Run("--pref", "targetlevel=level1", "MainScene");
 		Level level = HostRun.Voxel.level;
-		EntityData ball = level.GetEntsOfType(typeof(Ball))[0];
+		List<EntityData> balls = level.GetEntsOfType(typeof(Ball));
+		balls[0].position = new Position(new Triple(1, 0, 4));
 		level.CheckComplete();
 		Assert.False(level.complete);
-		ball.position = new Position(new Triple(1, 1, 3));
+		balls[1].position = new Position(new Triple(1, -1, 4));
 		level.failed = true;
 		level.CheckComplete();
 		Assert.False(level.complete);
