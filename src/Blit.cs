@@ -10,16 +10,16 @@ public static class Blit {
         Color[,] sourcepixels = GetPixelArray(source);
         Color[,] destpixels = GetPixelArray(dest);
 
-        // Destination bounds are fractions of the texture size, and both ends are inclusive: xMin
-        // 0 to xMax 0.5 on a 100-pixel-wide texture covers columns 0 through 50.
-        for (int i = Mathf.RoundToInt(destrect.xMin * dest.width); i <= Mathf.RoundToInt(destrect.xMax * dest.width); i++)
+        // Both rects are fractions of their texture's size, and the far end is exclusive: xMin
+        // 0 to xMax 0.5 on a 100-pixel-wide texture covers columns 0 through 49.
+        for (int i = Mathf.RoundToInt(destrect.xMin * dest.width); i < Mathf.RoundToInt(destrect.xMax * dest.width); i++)
         {
-            for (int j = Mathf.RoundToInt(destrect.yMin * dest.height); j <= Mathf.RoundToInt(destrect.yMax * dest.height); j++)
+            for (int j = Mathf.RoundToInt(destrect.yMin * dest.height); j < Mathf.RoundToInt(destrect.yMax * dest.height); j++)
             {
-                // Maps back through the ratio of rect sizes and rounds to the nearest source
-                // index.
-                int sourceindexx = Mathf.RoundToInt(sourcerect.xMin+(i-destrect.xMin)*sourcerect.width/destrect.width); 
-                int sourceindexy = Mathf.RoundToInt(sourcerect.yMin+(j-destrect.yMin)*sourcerect.height/destrect.height);
+                // Maps the pixel's centre back through the ratio of rect sizes and takes the source
+                // pixel it falls in.
+                int sourceindexx = Mathf.FloorToInt((sourcerect.xMin+((i+0.5f)/dest.width-destrect.xMin)*sourcerect.width/destrect.width)*source.width); 
+                int sourceindexy = Mathf.FloorToInt((sourcerect.yMin+((j+0.5f)/dest.height-destrect.yMin)*sourcerect.height/destrect.height)*source.height);
                 destpixels[i  , j] = sourcepixels[sourceindexx, sourceindexy];
             }
         }

@@ -116,8 +116,7 @@ public class GeometryBuilder
     private class TripleComparer : IComparer<Triple>
     {
         /// <summary>
-        /// Returns 0 only when all three coordinates match; otherwise a larger x, y or z, checked
-        /// in that order, returns 1 before any smaller one returns -1.
+        /// Orders by x, then y, then z; returns 0 only when all three coordinates match.
         /// </summary>
         public int Compare(Triple x, Triple y)
         {
@@ -125,11 +124,11 @@ public class GeometryBuilder
             {
                 return 1;
             }
-            if (x.y > y.y)
+            if (x.x == y.x && x.y > y.y)
             {
                 return 1;
             }
-            if (x.z > y.z)
+            if (x.x == y.x && x.y == y.y && x.z > y.z)
             {
                 return 1;
             }
@@ -151,7 +150,7 @@ public class GeometryBuilder
 
     /// <summary>
     /// Writes one text block per x slice of the bounding box, rows by y and columns by z, with '#'
-    /// where the level has a point; a dashed separator comes before each slice whose x is above 0.
+    /// where the level has a point; a dashed separator comes between slices.
     /// </summary>
     public string PrintShape(Level l)
     {
@@ -194,13 +193,13 @@ public class GeometryBuilder
         string result = string.Empty;
         for (var i = minx; i <= maxx; i++)
         {
-            if (i > 0)
+            if (i > minx)
             {
                 result += "\n--------\n";
             }
             for (var j = miny; j <= maxy; j++)
             {
-                if (j > 0)
+                if (j > miny)
                 {
                     result += "\n";
                 }
