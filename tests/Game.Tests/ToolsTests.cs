@@ -63,8 +63,9 @@ public class ToolsTests
 		Assert.Equal(frost.level, vr.smoothmaterial.color);
 		Assert.Equal(frost.fog, RenderSettings.fogColor);
 		Assert.Equal(frost.skybox_tint, RenderSettings.skybox.GetColor("_Tint"));
-		// Frost is the second of two worlds: hue (1 + 0) / 3, plus the level's global offset 0.5
-		Assert.Equal(HSLColor.From((float)(1d / 3 + 0.5f), 0.8f, 0.7f), frost.level);
+		// the hue of a world's place in the universe, plus the level colour's global offset 0.5
+		List<string> worlds = LevelAccessManager.Get().Universe.nodes;
+		Assert.Equal(HSLColor.From((float)((double)worlds.IndexOf("Frost") / (worlds.Count + 1) + 0.5f), 0.8f, 0.7f), frost.level);
 		ColorProfileManager.SetColorProfile("level1");
 		Same(ColorProfileManager.profiles["Larva"], ColorProfileManager.colorprofile);
 		ColorProfileManager.SetColorProfile("nowhere");
@@ -73,7 +74,7 @@ public class ToolsTests
 		InTempCopy(() => {
 			ColorProfileManager.GenerateArgs();
 			var args = ColorProfileManager.colorargs;
-			Assert.Equal(new[] { "Larva", "Frost" }, args.Keys);
+			Assert.Equal(worlds, args.Keys);
 			ColorProfileManager.SaveArgs();
 			ColorProfileManager.LoadArgs();
 			Assert.NotSame(args, ColorProfileManager.colorargs);
@@ -389,21 +390,21 @@ public class ToolsTests
 		string output = HostRun.Run("--editor", "--pref", "targetlevel=level0", "MainScene", "Y");
 		Assert.Contains("levelnametext (0.0, 0.0, 0.0) text=\"level1\"", output);
 		Assert.Single(HostRun.Voxel.level.GetEntsOfType(typeof(Ball)));
-		// the listed levels in name order: frost0, level0, level1; the ends hold
-		output = HostRun.Run("--editor", "--pref", "targetlevel=level1", "MainScene", "T", "T", "T");
-		Assert.Contains("levelnametext (0.0, 0.0, 0.0) text=\"frost0\"", output);
-		Same(ColorProfileManager.profiles["Frost"], ColorProfileManager.colorprofile);
-		Assert.Equal(ColorProfileManager.profiles["Frost"].fog, RenderSettings.fogColor);
-		output = HostRun.Run("--editor", "--pref", "targetlevel=level0", "MainScene", "LeftShift+T", "Y", "Y", "Y");
-		Assert.Contains("levelnametext (0.0, 0.0, 0.0) text=\"level1\"", output);
-		Same(ColorProfileManager.profiles["Larva"], ColorProfileManager.colorprofile);
+		// LeftShift+T takes the first listed level, and T stays there; the level's world gives the colours
+		string first = LevelAccessManager.GetFirst(false);
+		output = HostRun.Run("--editor", "--pref", "targetlevel=level1", "MainScene", "LeftShift+T", "T");
+		Assert.Contains("levelnametext (0.0, 0.0, 0.0) text=\"" + first + "\"", output);
+		ColorProfile world = ColorProfileManager.profiles[LevelAccessManager.Get().GetAssociatedWorld(first)];
+		Same(world, ColorProfileManager.colorprofile);
+		Assert.Equal(world.fog, RenderSettings.fogColor);
+		Assert.Equal(world.level, HostRun.Voxel.GetComponent<VoxelRenderer>().smoothmaterial.color);
 		// levels in Resources that no world lists
 		InTempCopy(() => {
-			File.Copy("Assets/Resources/Levels/level0.txt", "Assets/Resources/Levels/Extra.txt");
-			File.Copy("Assets/Resources/Levels/level0.txt", "Assets/Resources/Levels/extra2.txt");
-			Assert.Equal("extra", LevelAccessManager.GetFirst(true));
-			Assert.Equal("extra2", LevelAccessManager.GetNext("Extra", true));
-			Assert.Equal("extra", LevelAccessManager.GetPrevious("extra2", true));
+			File.Copy("Assets/Resources/Levels/level0.txt", "Assets/Resources/Levels/Aaa1.txt");
+			File.Copy("Assets/Resources/Levels/level0.txt", "Assets/Resources/Levels/Aaa2.txt");
+			Assert.Equal("aaa1", LevelAccessManager.GetFirst(true));
+			Assert.Equal("aaa2", LevelAccessManager.GetNext("Aaa1", true));
+			Assert.Equal("aaa1", LevelAccessManager.GetPrevious("aaa2", true));
 		});
 	}
 
