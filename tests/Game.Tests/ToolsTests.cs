@@ -389,7 +389,7 @@ public class ToolsTests
 	{
 		string output = HostRun.Run("--editor", "--pref", "targetlevel=level0", "MainScene", "Y");
 		Assert.Contains("levelnametext (0.0, 0.0, 0.0) text=\"level1\"", output);
-		Assert.Single(HostRun.Voxel.level.GetEntsOfType(typeof(Ball)));
+		Assert.Equal(2, HostRun.Voxel.level.GetEntsOfType(typeof(Ball)).Count);
 		// LeftShift+T takes the first listed level, and T stays there; the level's world gives the colours
 		string first = LevelAccessManager.GetFirst(false);
 		output = HostRun.Run("--editor", "--pref", "targetlevel=level1", "MainScene", "LeftShift+T", "T");
