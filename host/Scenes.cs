@@ -162,7 +162,8 @@ public static partial class Scenes
 		editor.paintbuttons = new Texture[4];
 		editor.fogcorrespondance = (TextAsset)Resources.Load("LevelStructure/fogcorrespondance", typeof(TextAsset));
 
-		Obj("EscToLeaveLevel", null, typeof(EscToLeaveLevel));
+		if (!ingameeditor)
+			Obj("EscToLeaveLevel", null, typeof(EscToLeaveLevel));
 		Obj("FadeAndLoadLevel", null, typeof(FadeAndLoadLevel)).GetComponent<FadeAndLoadLevel>().defaultTex = new Texture2D(4, 4, TextureFormat.RGB24, false);
 	}
 }

@@ -44,7 +44,7 @@ namespace UnityEngine
 			case "Vertical": return (GetKey("up") ? 1 : 0) - (GetKey("down") ? 1 : 0);
 			case "Mouse X": return (mouse.x - lastmouse.x) * 0.1f;
 			case "Mouse Y": return (mouse.y - lastmouse.y) * 0.1f;
-			default: return 0;
+			default: return GetKey(axisName) ? 1 : 0;
 			}
 		}
 	}
