@@ -13,6 +13,11 @@ public class EditorTests : IDisposable
 {
 	readonly string copy = Path.Combine(Path.GetTempPath(), "editortests-" + Guid.NewGuid().ToString("N"));
 
+	public EditorTests()
+	{
+		OrbManager.ZoomingOut = false; // as after a level orb: earlier runs left their levels zooming out, which holds the orbit
+	}
+
 	// as HostRun.Run, in a temporary copy of Assets: saving there leaves the project's files alone
 	string RunInCopy(params string[] args)
 	{
@@ -39,11 +44,6 @@ public class EditorTests : IDisposable
 		HostRun.Fresh();
 		if (Directory.Exists(copy))
 			Directory.Delete(copy, true);
-	}
-
-	public EditorTests()
-	{
-		OrbManager.ZoomingOut = false; // as after a level orb: earlier runs left their levels zooming out, which holds the orbit
 	}
 
 	static string[] Editing(string level, params string[] steps)
