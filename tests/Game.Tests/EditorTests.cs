@@ -67,7 +67,7 @@ public class EditorTests : IDisposable
 		Assert.Equal(Lvl.GetFaces().Count * 2, HostRun.Voxel.GetComponent<MeshCollider>().sharedMesh.triangles.Length / 3);
 
 		// an edit refreezes a frozen level: the ball's cell is ice again
-		HostRun.Run("--editor", "--pref", "targetlevel=level1", "MainScene", "grid1=0", "f", "mouse=499,302+mouse0");
+		HostRun.Run("--editor", "--pref", "targetlevel=level1", "MainScene", "grid1=0", "f", "mouse=474,342+mouse0");
 		Assert.True(Lvl.frozen && Lvl.HasPoint(new Triple(2, 0, 0)) && Lvl.HasPoint(new Triple(1, 1, 1)));
 		Assert.NotNull(GameObject.Find("Ball").transform.Find("IceBlock(Clone)"));
 	}
