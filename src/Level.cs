@@ -104,6 +104,7 @@ public class Level {
 			facetiles[f.parent] = new int[6];
 		}
 		facetiles [f.parent] [(int)f.side] = tileindex;
+		CalcNeedsPainting ();
 	}
 
 	[NonSerialized]
