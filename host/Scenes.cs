@@ -30,6 +30,7 @@ public static partial class Scenes
 				Resources.Register("Prefabs/" + t.Name, EntityPrefab(t));
 		Resources.Register("Prefabs/IceBlock", Obj("IceBlock", null, typeof(MeshFilter), typeof(MeshRenderer)));
 		Resources.Register("Prefabs/IceBlock_Bucket", Obj("IceBlock_Bucket", null, typeof(MeshFilter), typeof(MeshRenderer)));
+		MenuPrefabs();
 		// the level caches a built game reads: a blank collision mesh per level
 		string levels = Path.Combine(Resources.Root, "Levels");
 		if (Directory.Exists(levels))

@@ -215,6 +215,7 @@ namespace UnityEngine
 			Resources.Clear();
 			PlayerPrefs.Clear();
 			RenderSettings.Clear();
+			Random.Reset();
 		}
 
 		internal static void OnActiveChanged(GameObject go)

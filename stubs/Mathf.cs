@@ -36,7 +36,9 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static readonly System.Random rng = new System.Random(12345);
+		static System.Random rng = new System.Random(12345);
+
+		internal static void Reset() { rng = new System.Random(12345); }
 
 		public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
 		// max exclusive; min when the range is empty
