@@ -260,13 +260,20 @@ public class MenuTests
 	public void SetCompletedMarksTheLevelTheWorldAndTheFirstEnd()
 	{
 		HostRun.Fresh();
-		foreach (string level in new[] { "level0", "level1", "frost0" }) {
-			PlayerPrefs.SetString("targetlevel", level);
-			OrbManager.SetCompleted();
-			Assert.Equal(1, PlayerPrefs.GetInt("iscompleted:" + level));
-			Assert.Equal(level != "level0", OrbManager.finishedworld);
-			Assert.Equal(level == "frost0", OrbManager.finishedgame);
-			OrbManager.finishedworld = false;
+		LevelAccessManager lam = LevelAccessManager.Get();
+		foreach (string world in lam.Universe.nodes) {
+			List<string> levels = lam.Worlds[world].nodes;
+			foreach (string level in levels) {
+				// a hub node is played through its token
+				string[] split = level.Split('~');
+				PlayerPrefs.SetString("targetlevel", split.Length > 1 ? "" : level);
+				PlayerPrefs.SetString("targetlevel_token", split.Length > 1 ? split[1] : "");
+				OrbManager.SetCompleted();
+				Assert.Equal(1, PlayerPrefs.GetInt("iscompleted:" + level));
+				Assert.Equal(level == levels[levels.Count - 1], OrbManager.finishedworld);
+				Assert.Equal(level == levels[levels.Count - 1] && world == lam.Universe.nodes[lam.Universe.nodes.Count - 1], OrbManager.finishedgame);
+				OrbManager.finishedworld = false;
+			}
 		}
 		Assert.Equal(1, PlayerPrefs.GetInt("iscompleted:Larva") + PlayerPrefs.GetInt("iscompleted:Frost") - PlayerPrefs.GetInt("demogameover"));
 		OrbManager.finishedgame = false;
