@@ -9,42 +9,9 @@ using D = Triple.Direction;
 // the level editor (MainScene run with --editor), the in-game editor (EditorScene) and the camera.
 // Mouse positions are screen pixels of level0 (level1 where named) seen by the camera the level loads,
 // which grid1=0 (the Editor camera mode) then holds still.
-public class EditorTests : IDisposable
+public class EditorTests
 {
-	readonly string copy = Path.Combine(Path.GetTempPath(), "editortests-" + Guid.NewGuid().ToString("N"));
-
-	public EditorTests()
-	{
-		OrbManager.ZoomingOut = false; // as after a level orb: earlier runs left their levels zooming out, which holds the orbit
-	}
-
-	// as HostRun.Run, in a temporary copy of Assets: saving there leaves the project's files alone
-	string RunInCopy(params string[] args)
-	{
-		HostRun.Fresh();
-		if (!Directory.Exists(copy))
-			foreach (string f in Directory.GetFiles("Assets", "*", SearchOption.AllDirectories)) {
-				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(copy, f)));
-				File.Copy(f, Path.Combine(copy, f));
-			}
-		Directory.SetCurrentDirectory(copy);
-		StringWriter output = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(output);
-		try {
-			Program.Main(args);
-		} finally {
-			Console.SetOut(console);
-		}
-		return output.ToString();
-	}
-
-	public void Dispose()
-	{
-		HostRun.Fresh();
-		if (Directory.Exists(copy))
-			Directory.Delete(copy, true);
-	}
+	public EditorTests() { HostRun.NewProcess(); }
 
 	static string[] Editing(string level, params string[] steps)
 	{
@@ -117,8 +84,9 @@ public class EditorTests : IDisposable
 	[Fact]
 	public void SavedLevelsLoadAndPlayAndTheListsStepThroughLevels()
 	{
+		HostRun.InTempCopy(() => {
 		// level0 renamed edtest9, stepped to edtest10, a cube added east of (0,0,1), saved; a blank level; loaded again
-		RunInCopy("--editor", "--pref", "targetlevel=level0", "MainScene", "text0=edtest9", ".", "mouse=514,329+mouse0", "S", "N", "L");
+		HostRun.Run("--editor", "--pref", "targetlevel=level0", "MainScene", "text0=edtest9", ".", "mouse=514,329+mouse0", "S", "N", "L");
 		XmlDocument saved = new XmlDocument();
 		saved.Load("Assets/Resources/Levels/edtest10.txt");
 		Assert.Equal("Orbit", saved.GetElementsByTagName("camera_mode")[0].InnerText);
@@ -128,15 +96,16 @@ public class EditorTests : IDisposable
 		Assert.True(Lvl.HasPoint(new Triple(1, 0, 1)));
 
 		// Y: the next listed level; Shift+T: the first; LeftAlt+Y: the levels on no list (edtest10, then sandbox)
-		RunInCopy("--editor", "--pref", "targetlevel=level0", "MainScene", "Y");
+		HostRun.Run("--editor", "--pref", "targetlevel=level0", "MainScene", "Y");
 		Assert.Equal("level1", LevelLoader.levelname);
-		string output = RunInCopy("--editor", "--pref", "targetlevel=level0", "MainScene", "T+LeftShift", "Y+LeftAlt", "Y+LeftAlt");
+		string output = HostRun.Run("--editor", "--pref", "targetlevel=level0", "MainScene", "T+LeftShift", "Y+LeftAlt", "Y+LeftAlt");
 		Assert.Equal(4, output.Split('\n').Count(l => l.StartsWith("music: ")));
 		Assert.Equal("sandbox", HostRun.Voxel.GetComponent<VoxelEditor>().levelname);
 
 		// the saved level plays in MainScene
-		output = RunInCopy("--editor", "--pref", "targetlevel=edtest10", "MainScene", "Tab", "up", "up", "up", "up", "wait=60");
+		output = HostRun.Run("--editor", "--pref", "targetlevel=edtest10", "MainScene", "Tab", "up", "up", "up", "up", "wait=60");
 		Assert.Contains("iscompleted:edtest10=1", output);
+		});
 	}
 
 	[Fact]
@@ -151,9 +120,11 @@ public class EditorTests : IDisposable
 		Assert.Equal(Lvl.GetFaces().Count, Lvl.camerahints.Count);
 
 		// Q writes each level's fog density from the fog-correspondence file
-		RunInCopy("--editor", "--pref", "targetlevel=level0", "MainScene", "Q");
-		Assert.Contains("<fogdensity>0.04</fogdensity>", File.ReadAllText("Assets/Resources/Levels/level0.txt"));
-		Assert.Contains("<fogdensity>0.06</fogdensity>", File.ReadAllText("Assets/Resources/Levels/level1.txt"));
+		HostRun.InTempCopy(() => {
+			HostRun.Run("--editor", "--pref", "targetlevel=level0", "MainScene", "Q");
+			Assert.Contains("<fogdensity>0.04</fogdensity>", File.ReadAllText("Assets/Resources/Levels/level0.txt"));
+			Assert.Contains("<fogdensity>0.06</fogdensity>", File.ReadAllText("Assets/Resources/Levels/level1.txt"));
+		});
 	}
 
 	[Fact]

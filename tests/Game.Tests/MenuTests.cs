@@ -9,14 +9,7 @@ using Xunit;
 // the game's start, its menus and the world and level orbs, run through the host's scenes
 public class MenuTests
 {
-	public MenuTests() { NewProcess(); }
-
-	// the orb maps' statics live on across scenes, as in the game; a run of the host starts without them
-	static void NewProcess()
-	{
-		OrbManager.ZoomingIn = OrbManager.ZoomingOut = OrbManager.finishedworld = OrbManager.finishedgame = false;
-		OrbManager.ZoomingOutName = UniverseSelector.zoomtarget = string.Empty;
-	}
+	public MenuTests() { HostRun.NewProcess(); }
 
 	// the host's arguments, where "key*N" stands for N steps of that key (held N frames with --gap 0)
 	static string Run(params string[] args)
@@ -36,18 +29,6 @@ public class MenuTests
 
 	static Color ColorOf(string name) { return GameObject.Find(name).renderer.material.color; }
 
-	static string Logged(Action action)
-	{
-		StringWriter output = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(output);
-		try {
-			action();
-		} finally {
-			Console.SetOut(console);
-		}
-		return output.ToString();
-	}
 
 	[Fact]
 	public void IntroLoadsTheDatabasesFadesItsTextAndGoesToTheTitle()
@@ -228,7 +209,7 @@ public class MenuTests
 			Assert.Equal("incomplete", GameObject.Find("level1").GetComponent<MetaData>().str);
 			Assert.Contains("iscompleted:level0\tint\t1", File.ReadAllText(prefs));
 
-			NewProcess();
+			HostRun.NewProcess();
 			Run("--prefs", prefs, "--gap", "0", "Intro", "wait=330", "Action", "wait=60", "right*10", "up*15", "wait=60",
 				"Action", "wait=120", "left*50", "up*20", "wait=60", "Action", "wait=300");
 			Assert.Equal("MainScene", Application.loadedLevelName);
@@ -292,11 +273,11 @@ public class MenuTests
 		Assert.Equal(new[] { "a", "b", "c" }, tree.nodes);
 		Assert.Equal(new[] { new Pair<int>(0, 1), new Pair<int>(0, 2), new Pair<int>(1, 2) }, tree.edges);
 		Resources.Register("T/bad", new TextAsset("x\t*\ny\tnone\nz\tx\ty"));
-		string log = Logged(() => new TreeStructure("T/bad"));
+		string log = HostRun.Capture(() => new TreeStructure("T/bad"));
 		Assert.Contains("error: error on line", log);
 		Assert.Contains("error: level with name \"none\" not found", log);
 		Assert.Contains("has too many tokens", log);
-		Assert.Contains("error: file \"T/missing\" not found", Logged(() => new TreeStructure("T/missing")));
+		Assert.Contains("error: file \"T/missing\" not found", HostRun.Capture(() => new TreeStructure("T/missing")));
 	}
 
 	[Fact]

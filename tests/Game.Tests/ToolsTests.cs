@@ -7,39 +7,13 @@ using Xunit;
 
 public class ToolsTests
 {
-	// what the engine printed while a ran
-	static string Capture(Action a)
-	{
-		var output = new StringWriter();
-		Action<string> old = EngineHost.Output;
-		EngineHost.Output = output.WriteLine;
-		try {
-			a();
-		} finally {
-			EngineHost.Output = old;
-		}
-		return output.ToString();
-	}
-
-	// runs a in the editor with a temporary copy of Assets as the current directory
+	// runs a in the editor in a temporary copy of Assets
 	static void InTempCopy(Action a)
 	{
-		HostRun.Fresh();
-		string root = Directory.GetCurrentDirectory(), temp = Path.Combine(Path.GetTempPath(), "tools" + Guid.NewGuid().ToString("N"));
-		foreach (string f in Directory.GetFiles(Path.Combine(root, "Assets"), "*", SearchOption.AllDirectories)) {
-			string to = Path.Combine(temp, Path.GetRelativePath(root, f));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
-		}
-		Directory.SetCurrentDirectory(temp);
-		Application.isEditor = true;
-		try {
+		HostRun.InTempCopy(() => {
+			Application.isEditor = true;
 			a();
-		} finally {
-			Directory.SetCurrentDirectory(root);
-			Application.isEditor = false;
-			Directory.Delete(temp, true);
-		}
+		});
 	}
 
 	static void Same(ColorProfile a, ColorProfile b)
@@ -152,7 +126,7 @@ public class ToolsTests
 			Assert.Equal(0.25f, cs.radiusmultipler);
 			Assert.Equal(new Vector3(0.5f, 0, 1), cs.centroidoffset);
 			File.WriteAllText("Assets/Resources/Generated/PosRotDatabase.txt", "<posrots><level9>");
-			Assert.Contains("error: error loading", Capture(PosRotDatabase.Load));
+			Assert.Contains("error: error loading", HostRun.Capture(PosRotDatabase.Load));
 			Assert.Equal(0f, PosRotDatabase.Get("level9").radiusmultipler);
 		});
 		Application.isEditor = true;
@@ -172,7 +146,7 @@ public class ToolsTests
 	{
 		HostRun.Fresh();
 		GeometryBuilder builder = null;
-		string[] shapes = Capture(() => builder = new GeometryBuilder()).Split("log: ", StringSplitOptions.RemoveEmptyEntries);
+		string[] shapes = HostRun.Capture(() => builder = new GeometryBuilder()).Split("log: ", StringSplitOptions.RemoveEmptyEntries);
 		Assert.InRange(shapes.Length, 2, GeometryBuilder.generateattempts);
 		Assert.Equal(shapes.Length, shapes.Distinct().Count());
 		foreach (string s in shapes) {
@@ -271,8 +245,8 @@ public class ToolsTests
 		Assert.Equal(new[] { 4, 6, 5 }, mesh.triangles.Skip(6));
 		// a failed Utility.Assert logs and goes on: appending a two-chunk MeshData
 		HostRun.Fresh();
-		Assert.Contains("error: Assert : bool is false", Capture(() => a.Append(big)));
-		Assert.Equal("error: Assert : mine\n", Capture(() => Utility.Assert.Bool(false, "mine")).Replace("\r", ""));
+		Assert.Contains("error: Assert : bool is false", HostRun.Capture(() => a.Append(big)));
+		Assert.Equal("error: Assert : mine\n", HostRun.Capture(() => Utility.Assert.Bool(false, "mine")).Replace("\r", ""));
 	}
 
 	class Clicks : MonoBehaviour
