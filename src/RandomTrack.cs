@@ -48,7 +48,7 @@ public class RandomTrack : MonoBehaviour
 	{
 		if (instance == null)
 			return;
-		instance.source.Stop();
+		instance.source.volume = 0;
 	}
 
 	public static void OnFreeze()

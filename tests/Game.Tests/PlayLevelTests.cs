@@ -82,6 +82,7 @@ public class PlayLevelTests
 		string recording = PlayerPrefs.GetString("recording:level1");
 		Assert.Equal(1, recording.Split("<Level>").Length - 1);
 		Assert.True(OrbManager.ZoomingOut);
+		Assert.Equal(0, ((RandomTrack)Object.FindObjectOfType(typeof(RandomTrack))).GetComponent<AudioSource>().volume);
 	}
 
 	[Fact]
