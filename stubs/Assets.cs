@@ -340,12 +340,6 @@ namespace UnityEngine
 			Write();
 		}
 
-		public static void DeleteAll()
-		{
-			prefs.Clear();
-			Write();
-		}
-
 		internal static void Clear()
 		{
 			file = null;
