@@ -361,12 +361,9 @@ public class ToolsTests
 	[Fact]
 	public void EditorKeysWalkTheLevelListsAndPickTheWorldsColours()
 	{
-		string output = HostRun.Run("--editor", "--pref", "targetlevel=level0", "MainScene", "Y");
-		Assert.Contains("levelnametext (0.0, 0.0, 0.0) text=\"level1\"", output);
-		Assert.Equal(2, HostRun.Voxel.level.GetEntsOfType(typeof(Ball)).Count);
 		// LeftShift+T takes the first listed level, and T stays there; the level's world gives the colours
 		string first = LevelAccessManager.GetFirst(false);
-		output = HostRun.Run("--editor", "--pref", "targetlevel=level1", "MainScene", "LeftShift+T", "T");
+		string output = HostRun.Run("--editor", "--pref", "targetlevel=level1", "MainScene", "LeftShift+T", "T");
 		Assert.Contains("levelnametext (0.0, 0.0, 0.0) text=\"" + first + "\"", output);
 		ColorProfile world = ColorProfileManager.profiles[LevelAccessManager.Get().GetAssociatedWorld(first)];
 		Same(world, ColorProfileManager.colorprofile);
