@@ -24,7 +24,7 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get { return EngineHost.MousePosition; } }
 
-		// keys, buttons and axes are down when a pressed name equals them, case-insensitively
+		// keys, buttons and axes are down when a pressed name equals them, case-insensitively; "-" before an axis's name gives -1
 		public static bool GetKey(string name) { return now.Contains(name); }
 		public static bool GetKey(KeyCode key) { return GetKey(key.ToString()); }
 		public static bool GetKeyDown(string name) { return now.Contains(name) && !before.Contains(name); }
@@ -44,7 +44,7 @@ namespace UnityEngine
 			case "Vertical": return (GetKey("up") ? 1 : 0) - (GetKey("down") ? 1 : 0);
 			case "Mouse X": return (mouse.x - lastmouse.x) * 0.1f;
 			case "Mouse Y": return (mouse.y - lastmouse.y) * 0.1f;
-			default: return GetKey(axisName) ? 1 : 0;
+			default: return (GetKey(axisName) ? 1 : 0) - (GetKey("-" + axisName) ? 1 : 0);
 			}
 		}
 	}

@@ -171,6 +171,15 @@ public class EditorTests
 		Assert.Equal(Lvl.cameraconfig.minzoom_orbit, MouseOrbit.distance2);
 		Bounds b = HostRun.Voxel.GetComponent<MeshCollider>().sharedMesh.bounds;
 		Assert.Equal(MouseOrbit.distance2 + b.extents.magnitude, Vector3.Distance(cam.position, b.center), 1);
+		// the wheel back zooms out again and stops at the level's maximum
+		EngineHost.SetInput(new[] { "-Mouse ScrollWheel" });
+		HostRun.Frames(1);
+		Assert.Equal(Lvl.cameraconfig.minzoom_orbit + MouseOrbit.wheelsensitivity, MouseOrbit.distance2);
+		HostRun.Frames(4);
+		Assert.Equal(Lvl.cameraconfig.maxzoom_orbit, MouseOrbit.distance2);
+		EngineHost.SetInput(null);
+		HostRun.Frames(60);
+		Assert.Equal(MouseOrbit.distance2 + b.extents.magnitude, Vector3.Distance(cam.position, b.center), 1);
 
 		// in the in-game editor the orbit is active from the start: Shift+arrows turn it, the player stays
 		HostRun.Run("--pref", "targetlevel_token=sandbox", "EditorScene", "left+LeftShift");
