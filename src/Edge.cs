@@ -167,7 +167,7 @@ public struct Edge : IEquatable<Edge> {
 		if (parents.x.parent.Equals(parents.y.parent)) {
 			ret.Add(parents.x.parent.Move(parents.x.side));
 			ret.Add(parents.y.parent.Move(parents.y.side));
-			ret.Add(parents.y.parent.Move(parents.y.side).Move(parents.y.side)); // the volume across
+			ret.Add(parents.y.parent.Move(parents.y.side).Move(parents.x.side)); // the volume across
 			return ret;
 		}
 		// If parents has a different volume, but has the same side

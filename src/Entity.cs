@@ -60,7 +60,7 @@ public class Entity : MonoBehaviour
 			Gizmos.color = Color.yellow;
 			Gizmos.DrawRay(transform.position, data.faceorientation_moveforward.ToVector());
 		}
-		if (data.state == EntityData.State.positioned && VolumeOccupying(data.type)) {
+		if (data.state == EntityData.State.positioned && VolumeOccupying(data.type) && data.dragRefPoints != null) {
 			foreach (Triple t in data.dragRefPoints) {
 				Gizmos.DrawWireCube(t.ToVector() * VoxelRenderer.edgesize, Vector3.one * VoxelRenderer.edgesize);
 			}

@@ -135,7 +135,8 @@ public class EntityData {
 		// Save writes only type.Name, so this needs the short name to resolve; case is ignored and
 		// an unknown name throws.
 		ret.type = Type.GetType(node.GetElementsByTagName("type")[0].InnerText, true, true);
-		ret.state = (State) Enum.Parse(typeof(State), node.GetElementsByTagName("state")[0].InnerText);
+		// The field, not the setter: a drag needs position and entity, so EntityManager.Spawn resumes it.
+		ret._state = (State) Enum.Parse(typeof(State), node.GetElementsByTagName("state")[0].InnerText);
 		ret.position = Position.Load((XmlElement) node.GetElementsByTagName("Position")[0]);
 		ret.faceorientation_forward = (Triple.Direction) Enum.Parse(typeof(Triple.Direction), node.GetElementsByTagName("faceorientation_forward")[0].InnerText);
 		ret.faceorientation_right = (Triple.Direction) Enum.Parse(typeof(Triple.Direction), node.GetElementsByTagName("faceorientation_right")[0].InnerText);

@@ -29,6 +29,9 @@ public class EntityManager : MonoBehaviour
 		entity.voxel = voxel;
 		entity.data = data;
 		data.entity = entity;
+		// a drag saved with the level goes on now that its entity is there
+		if (data.state == EntityData.State.dragging)
+			data.state = EntityData.State.dragging;
 		entities.Add(entity);
 		entity.OnStart();
 		return entity;

@@ -478,7 +478,7 @@ public struct Face: IEquatable<Face>, IComparable<Face>
         if (distance == 2)
         {
             Triple middle = fa.parent.Move(fa.side);
-            return middle.Equals(fb.parent.Move(fb.side));
+            return fa.side.OrthogonalTo(fb.side) && middle.Equals(fb.parent.Move(fb.side));
         }
 
         return false;

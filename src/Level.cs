@@ -568,6 +568,10 @@ public class Level {
 		                          pcfogdensity,
 		                          needspainting);
 
+		// frozen is read here too, for the static entities below
+		XmlNodeList frozenList = node.GetElementsByTagName ("frozen");
+		result.frozen = frozenList.Count > 0 && Boolean.Parse (frozenList [0].InnerText);
+
 		// read entity configuration
 		result.entities = new List<EntityData> ();
 		result.static_entities = new List<EntityData> ();
@@ -1085,7 +1089,7 @@ public List<EntityData> GetEntsAtFacesAround(Edge e){
 	{
 		List<EntityData> result = new List<EntityData> ();
 		foreach (EntityData p in entities) {
-			if (p.position.location == Position.Location.face) {
+			if (p.position.location == Position.Location.edge) {
 				if (p.position.edge.Equals(e))
 					result.Add(p);
 			}
@@ -1134,7 +1138,8 @@ public List<EntityData> GetEntsAtFacesAround(Edge e){
 
 	public void AddPoints(List<Triple> ps){
 		foreach(Triple t in ps){
-			points.AddOrdered(t);
+			if (!HasPoint(t))
+				points.AddOrdered(t);
 		}
 		Apply ();
 	}

@@ -15,7 +15,7 @@ public class MeshData {
     }
     public void BuildMesh(bool perlin, bool calctangents, MeshFilter mf) {
       Mesh m = new Mesh();
-      if (perlin) { // move the meshes outwards using perlin noise --> not smooth due to seams
+      if (perlin && normals.Count > 0) { // move the meshes outwards using perlin noise --> not smooth due to seams
         Perlin perlin_gen = new Perlin();
         for (int i = 0; i < vertices.Count; i++) {
           vertices[i] += normals[i] * perlin_gen.Noise(0.81f * vertices[i]) * 0.05f;
@@ -48,7 +48,7 @@ public class MeshData {
     }
     public Mesh BuildMesh(bool perlin, bool calctangents) {
       Mesh m = new Mesh();
-      if (perlin) { // move the meshes outwards using perlin noise --> not smooth due to seams
+      if (perlin && normals.Count > 0) { // move the meshes outwards using perlin noise --> not smooth due to seams
         Perlin perlin_gen = new Perlin();
         for (int i = 0; i < vertices.Count; i++) {
           vertices[i] += normals[i] * perlin_gen.Noise(0.81f * vertices[i]) * 0.05f;

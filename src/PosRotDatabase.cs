@@ -70,7 +70,7 @@ public static class PosRotDatabase
 
                 Vector3 pos = ((XmlElement) node.GetElementsByTagName("pos")[0]).LoadVect();
                 Quaternion rot = ((XmlElement) node.GetElementsByTagName("rot")[0]).LoadQuat();
-                float radiusmultiplier = float.Parse (node.GetElementsByTagName("radius")[0].InnerText);
+                float radiusmultiplier = float.Parse (node.GetElementsByTagName("radius")[0].InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 Vector3 offset = ((XmlElement) node.GetElementsByTagName("offset")[0]).LoadVect();
  
                 PosRotDatabase.Set (node.LocalName, pos, rot, radiusmultiplier, offset);
@@ -110,7 +110,7 @@ public static class PosRotDatabase
             levelposrotelement.AppendChild(rotquaternion);
 
             XmlElement radiusmultiplier = xmlDoc.CreateElement("radius");
-            radiusmultiplier.InnerText = cs.radiusmultipler.ToString();
+            radiusmultiplier.InnerText = cs.radiusmultipler.ToString(System.Globalization.CultureInfo.InvariantCulture);
             levelposrotelement.AppendChild(radiusmultiplier);
 
             XmlElement centroidoffset = cs.centroidoffset.Save(xmlDoc, "offset");

@@ -108,6 +108,8 @@ public class TitleMenu : MonoBehaviour {
     {
         SoundEffectManager.Play(SoundEffectManager.Sample.overblip);
 
+        loading = true;
+
 		FadeAndLoadLevel.Capture();
 		Application.LoadLevelAsync("TitleScene_NewGameConfirm");
 	}

@@ -288,7 +288,7 @@ public class Voxel : MonoBehaviour {
                 {
                     continue;
                 }
-                if (casideconstructions.Count == 0)
+                if (casideconstructions.Count == 0 || bestcasides.Count == 0)
                 {
                     continue;
                 }

@@ -297,7 +297,7 @@ public class VoxelEditor: MonoBehaviour
                     if(LevelAccessManager.Get().Levels.IndexOf(levelname) == -1)
                     {
                         Debug.Log("level not found "+levelname);
-                        break;
+                        continue;
                     }
                     voxel.levelloader.Load(levelname);
                     Debug.Log("setting fog density to"+fogdensity);

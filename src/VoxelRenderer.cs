@@ -244,6 +244,7 @@ public class VoxelRenderer : MonoBehaviour {
 		
 		// get shared mesh and convert to mesh
 		MeshCollider collider = GetComponent<MeshCollider>();
+		Destroy(collider.sharedMesh);
 		collider.sharedMesh = data.BuildSingleMesh_Dangerous(false, true);
 
 		collider.sharedMesh.RecalculateBounds();

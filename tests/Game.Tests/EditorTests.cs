@@ -51,6 +51,20 @@ public class EditorTests
 		Assert.Equal("volume (1,0,0) ground positioned", Positions(typeof(Ball)));
 		Assert.Empty(Lvl.GetEntsOfType(typeof(BigWall)));
 
+		// saved while a ball is dragged, the level loads with the drag going on until the button is released
+		HostRun.InTempCopy(() => {
+			HostRun.Run(Editing("level0", "grid0=18+text0=dragged", "mouse=467,295+mouse0", "mouse=467,295", "wait=5",
+				"mouse=467,295+mouse0", "mouse=467,295+mouse0+S", "mouse=467,295", "wait=5", "L", "wait=5"));
+			EntityData ball = Lvl.GetEntsOfType(typeof(Ball)).Single();
+			Assert.Equal(EntityData.State.dragging, ball.state);
+			Assert.Contains(new Triple(1, 0, 0), ball.dragRefPoints);
+			Program.Press("mouse=467,295+mouse0");
+			HostRun.Frames(1);
+			EngineHost.SetInput(null);
+			HostRun.Frames(2);
+			Assert.Equal("volume (1,0,0) ground positioned", Positions(typeof(Ball)));
+		});
+
 		// every mode named after an entity type places that type on (0,0,1) Up
 		Type modes = typeof(VoxelEditor).GetNestedType("EditMode", System.Reflection.BindingFlags.NonPublic);
 		foreach (string mode in Enum.GetNames(modes).Except(new[] { "cube", "line", "plane", "canvaspiece", "facepaint" })) {
@@ -79,6 +93,15 @@ public class EditorTests
 		Assert.Contains(uv, t => t.x > 0.5f && t.y < 0.5f);
 		Assert.Contains(uv, t => t.x < 0.5f && t.y > 0.5f);
 		Assert.DoesNotContain(uv, t => t.x < 0.5f && t.y < 0.5f);
+
+		// with perlin noise asked for, the in-game editor's faces, which carry no normals, still build
+		LevelLoader.generateperlin = true;
+		try {
+			HostRun.Run("--pref", "targetlevel_token=sandbox", "EditorScene");
+		} finally {
+			LevelLoader.generateperlin = false;
+		}
+		Assert.NotNull(GameObject.Find("Voxel").transform.Find("visual mesh 0"));
 	}
 
 	[Fact]
@@ -118,6 +141,11 @@ public class EditorTests
 		Assert.Equal(3, VoxelRenderer.segments);
 		Assert.Contains("music: " + Lvl.musicname + "\n", output.Substring(output.IndexOf("resizing")));
 		Assert.Equal(Lvl.GetFaces().Count, Lvl.camerahints.Count);
+		// inside a closed hollow no face sees out, and no hint may be NaN
+		Lvl.SetPoints(Enum.GetValues(typeof(D)).Cast<D>().Where(d => d < D.NUM).Select(d => d.ToTriple()).OrderBy(t => t).ToList());
+		HostRun.Voxel.GetComponent<VoxelRenderer>().GenerateCollisionMesh(Lvl);
+		HostRun.Voxel.GenerateCameraHints();
+		Assert.DoesNotContain(Lvl.camerahints.Values.SelectMany(h => h), h => float.IsNaN(h.x));
 
 		// Q writes each level's fog density from the fog-correspondence file
 		HostRun.InTempCopy(() => {

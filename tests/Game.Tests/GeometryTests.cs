@@ -57,6 +57,10 @@ public class GeometryTests
 		Assert.Equal(10, bar.GetFaces().Count);
 		Assert.Equal(20, bar.GetEdges().Count);
 		Assert.DoesNotContain(new Face(Triple.zero, D.North), bar.GetFaces());
+		// two cubes with a gap: the faces into the gap are opposite, and no edge joins them
+		Assert.Equal(24, LevelOf(new Triple(0, 2, 0)).GetEdges().Count);
+		// a cube's own edge borders the diagonal cell past both its faces
+		Assert.Contains(new Triple(1, 1, 0), new Edge(new Face(Triple.zero, D.Up), new Face(Triple.zero, D.East)).NeighbouringVolumes());
 	}
 
 	[Fact]

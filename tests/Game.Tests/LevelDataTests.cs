@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml;
 using UnityEngine;
 using Xunit;
@@ -62,8 +63,23 @@ public class LevelDataTests
 			Assert.Equal(e.position, l.position);
 			Assert.Equal(e.otherdata, l.otherdata);
 		}
+		Assert.Equal(4, loaded.GetEntitiesOn(edge).Single().GetID());
 		// static entities (Exit, Sentry) come before the dynamic ones
 		Assert.True(Entity.IsStatic(after[0].type) && Entity.IsStatic(after[1].type));
+	}
+
+	[Fact]
+	public void AFrozenLevelLoadsWithoutThePointsInItsEntitiesCells()
+	{
+		Level level = new Level(false);
+		level.AddPoints(new System.Collections.Generic.List<Triple> { new Triple(0, 1, 0), new Triple(0, 2, 0) });
+		Add(level, typeof(BigWall), new Position(new Triple(0, 1, 0)), 1, "");
+		Add(level, typeof(Ball), new Position(new Triple(0, 2, 0)), 2, "");
+		level.frozen = true;
+		Level loaded = Reload(level);
+		Assert.True(loaded.frozen);
+		Assert.False(loaded.HasPoint(new Triple(0, 1, 0)));
+		Assert.False(loaded.HasPoint(new Triple(0, 2, 0)));
 	}
 
 	[Fact]
