@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -125,17 +126,16 @@ public class ToolsTests
 			Assert.Equal(Quaternion.Euler(0, 90, 0), cs.rot);
 			Assert.Equal(0.25f, cs.radiusmultipler);
 			Assert.Equal(new Vector3(0.5f, 0, 1), cs.centroidoffset);
-			// saved and loaded where ',' is the decimal separator and '.' groups digits, the file reads the same
-			var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+			// loaded where ',' is the decimal separator and '.' groups digits, the file reads the same
+			CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone(), culture = CultureInfo.CurrentCulture;
 			comma.NumberFormat.NumberDecimalSeparator = ",";
 			comma.NumberFormat.NumberGroupSeparator = ".";
-			var culture = System.Globalization.CultureInfo.CurrentCulture;
-			System.Globalization.CultureInfo.CurrentCulture = comma;
+			CultureInfo.CurrentCulture = comma;
 			try {
 				PosRotDatabase.Load();
 				Assert.Equal(0.25f, PosRotDatabase.Get("level9").radiusmultipler);
 			} finally {
-				System.Globalization.CultureInfo.CurrentCulture = culture;
+				CultureInfo.CurrentCulture = culture;
 			}
 			File.WriteAllText("Assets/Resources/Generated/PosRotDatabase.txt", "<posrots><level9>");
 			Assert.Contains("error: error loading", HostRun.Capture(PosRotDatabase.Load));
