@@ -1,9 +1,7 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 public class EscToLeave: MonoBehaviour
 {
-    static Dictionary<string, int> at;
     public bool AllowSpace = false;
     public bool playblip = false;
 

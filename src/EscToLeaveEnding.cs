@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 public class EscToLeaveEnding : MonoBehaviour
 {
@@ -11,8 +10,6 @@ public class EscToLeaveEnding : MonoBehaviour
 	{
 	}
 	
-	static Dictionary<string, int> ao;
-
 	// Update is called once per frame
 	float time = 0;
 	void Update ()
