@@ -84,9 +84,9 @@ public struct Edge : IEquatable<Edge> {
 		UnityEngine.Vector3 a = center + (tangent * (size-margin) / 2f);
 		UnityEngine.Vector3 b = center - (tangent * (size-margin) / 2f);
 
-		UnityEngine.Vector3 step = (b-a) / ((float)segments);
+		UnityEngine.Vector3 step = (b-a) / segments;
 
-		return a + ((float)coord + 0.5f) * step;
+		return a + (coord + 0.5f) * step;
 	}
 
 	/// <summary>

@@ -163,8 +163,7 @@ public class EntityData {
 	}
 	public XmlElement Save (XmlDocument xmlDoc) {
 		if (serializationdat != null) {
-			XmlElement returnelement2 = (XmlElement) xmlDoc.ImportNode(serializationdat, true);
-			return returnelement2;
+			return (XmlElement) xmlDoc.ImportNode(serializationdat, true);
 		}
 		XmlElement returnelement = xmlDoc.CreateElement(this.GetType().Name);
 

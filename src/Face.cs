@@ -346,20 +346,19 @@ public struct Face: IEquatable<Face>, IComparable<Face>
 
     public Position FaceCoordToPosition(Pair<int> coord, Voxel voxel)
     {
-        Face thisFace = this;
-        Vector3 point = thisFace.IntrinsicToWorld(VoxelRenderer.edgesize, VoxelRenderer.bordersize, VoxelRenderer.segments, coord);
+        Vector3 point = IntrinsicToWorld(VoxelRenderer.edgesize, VoxelRenderer.bordersize, VoxelRenderer.segments, coord);
         bool inrangeX = coord.x == Mathf.Clamp(coord.x, 0, VoxelRenderer.segments - 1);
         bool inrangeY = coord.y == Mathf.Clamp(coord.y, 0, VoxelRenderer.segments - 1);
         bool found = false;
         Position result = new Position();
         if (inrangeX && inrangeY)
         {
-            result = new Position(thisFace, coord);
+            result = new Position(this, coord);
             found = true;
         }
         else if (inrangeX)
         {
-            Edge top = voxel.level.GetEdge(thisFace, coord);
+            Edge top = voxel.level.GetEdge(this, coord);
             for (int i = 0; i < VoxelRenderer.segments; i++)
             {
                 Vector3 topp = top.IntrinsicToWorld(VoxelRenderer.edgesize, VoxelRenderer.bordersize, VoxelRenderer.segments, i);
@@ -377,7 +376,7 @@ public struct Face: IEquatable<Face>, IComparable<Face>
         }
         else if (inrangeY)
         {
-            Edge bot = voxel.level.GetEdge(thisFace, coord);
+            Edge bot = voxel.level.GetEdge(this, coord);
             for (int i = 0; i < VoxelRenderer.segments; i++)
             {
                 Vector3 topp = bot.IntrinsicToWorld(VoxelRenderer.edgesize, VoxelRenderer.bordersize, VoxelRenderer.segments, i);

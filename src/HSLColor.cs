@@ -69,8 +69,7 @@ public class HSLColor {
 				break;
 			}
 		}
-		Color outinel = new Color ((float)R, (float)G, (float)B);
-		return outinel;
+		return new Color ((float)R, (float)G, (float)B);
 	}
 
 }

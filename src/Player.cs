@@ -546,8 +546,7 @@ public class Player : EntityController {
 		Level level = parent.voxel.level;
 		List<EntityData> ents;
 		
-		var pfaceindex = p.face;
-		ents = level.GetEntsSittingInVolume(pfaceindex.NormalVolume());
+		ents = level.GetEntsSittingInVolume(p.face.NormalVolume());
 		
 		foreach(EntityData ent in ents) {
 			if(ObstructsPlayer(data, ent)) {

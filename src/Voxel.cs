@@ -101,8 +101,7 @@ public class Voxel : MonoBehaviour {
         foreach (var c in cornerdir)
         {
             Vector3 extendedcenter = (c.x.ToVector() + c.y.ToVector()) / 2f;
-            var newopen = extendedcenter / 3f;
-            var randomness = newopen;
+            var randomness = extendedcenter / 3f;
             if (!Physics.Raycast(fc + randomness, normal, length, 1 << 8))
             {
                 numhits++;
@@ -302,10 +301,9 @@ public class Voxel : MonoBehaviour {
                     sumnormal += normal;
                 }
                 Vector3 averagenormal = sumnormal / bestcasides.Count;
-                Vector3 computednormal = averagenormal;
-                if (VisibleNormal(f, computednormal))
+                if (VisibleNormal(f, averagenormal))
                 {
-                    AddHintPoint(f, computednormal);
+                    AddHintPoint(f, averagenormal);
                 }
 
             }
