@@ -86,7 +86,7 @@ public static class OrbManager {
             if (lam.IsUniverseCompletedForTheFirstTime ())
             {
                 // for the ZoomingDoneToEnding
-                PlayerPrefs.SetInt ("demogameover", 1);
+                PlayerPrefs.SetInt (LevelAccessManager.gameoverstring, 1);
                 finishedgame = true;
             }
         }

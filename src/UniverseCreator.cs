@@ -147,7 +147,7 @@ public class UniverseCreator : MonoBehaviour {
 
             FadeAndLoadLevel.Capture();
             iTween.Stop();
-            Application.LoadLevelAsync("Ending2_Demo");
+            Application.LoadLevelAsync(LevelAccessManager.endinglevel);
         }
         else
         {

@@ -147,7 +147,7 @@ public class UniverseSelector : MonoBehaviour
         }
         else
         {
-            Application.LoadLevelAsync("Ending2_Demo");
+            Application.LoadLevelAsync(LevelAccessManager.endinglevel);
         }
     }
 
