@@ -36,10 +36,10 @@ public class Ball : EntityController {
 		Ray ray = new Ray(cam.transform.position, diff);
         float camdist = diff.magnitude;
         bool drawban = true;
-        RaycastHit raychit;
+        RaycastHit rayhit;
         // The ray stops 0.5 short of the ball, so a hit counts only if it lies in front of the
         // ball.
-        if (Physics.Raycast(ray, out raychit, camdist - 0.5f, (1 << 8) | (1 << 14))) {
+        if (Physics.Raycast(ray, out rayhit, camdist - 0.5f, (1 << 8) | (1 << 14))) {
 			drawban = false;
 		}
         Material mat = obj.renderer.materials[1];
@@ -48,7 +48,7 @@ public class Ball : EntityController {
         if (drawban) {
             col = Color.clear;
         } else {
-            Debug.DrawRay(raychit.point, raychit.normal, Color.cyan);
+            Debug.DrawRay(rayhit.point, rayhit.normal, Color.cyan);
             col = new Color(0,0,0,0.5f);
         }
         // At 60 fps the factor is about 0.067, so each frame closes roughly 7% of the gap to the

@@ -55,40 +55,40 @@ public class CameraConfig
 	}
 	public static CameraConfig Load(XmlElement node,bool setcameraposition)
 	{
-		var cameramode=new CameraConfig();
-		cameramode.cameramode=(CameraMode)System.Enum.Parse(
+		var config=new CameraConfig();
+		config.cameramode=(CameraMode)System.Enum.Parse(
 			typeof(CameraMode),node.GetInnerText("camera_mode"));
-		cameramode.fixposition=bool.Parse(node.GetInnerText("fixposition"));
-		cameramode.fixrotation=bool.Parse(node.GetInnerText("fixrotation"));
-		cameramode.fixzoom=bool.Parse(node.GetInnerText("fixzoom"));
+		config.fixposition=bool.Parse(node.GetInnerText("fixposition"));
+		config.fixrotation=bool.Parse(node.GetInnerText("fixrotation"));
+		config.fixzoom=bool.Parse(node.GetInnerText("fixzoom"));
 		var camera=Camera.mainCamera;
-		var nodes=node.GetElementsByTagName("camera_position");
-		cameramode.initcamerapos=((XmlElement)nodes[0]).LoadVect();
-		var nodes2=node.GetElementsByTagName("camera_rotation");
-		cameramode.initcamerarot=((XmlElement)nodes2[0]).LoadQuat();
+		var positionnodes=node.GetElementsByTagName("camera_position");
+		config.initcamerapos=((XmlElement)positionnodes[0]).LoadVect();
+		var rotationnodes=node.GetElementsByTagName("camera_rotation");
+		config.initcamerarot=((XmlElement)rotationnodes[0]).LoadQuat();
 		var minzoomprimarynodes=node.GetElementsByTagName("minzoom_primary");
 		if(minzoomprimarynodes.Count>0)
-			cameramode.minzoom_primary=float.Parse(minzoomprimarynodes[0].InnerText);
-		else cameramode.minzoom_primary=1f;
+			config.minzoom_primary=float.Parse(minzoomprimarynodes[0].InnerText);
+		else config.minzoom_primary=1f;
 		var maxzoomprimarynodes=node.GetElementsByTagName("maxzoom_primary");
 		if(maxzoomprimarynodes.Count>0)
-			cameramode.maxzoom_primary=float.Parse(maxzoomprimarynodes[0].InnerText);
-		else cameramode.maxzoom_primary=10f;
+			config.maxzoom_primary=float.Parse(maxzoomprimarynodes[0].InnerText);
+		else config.maxzoom_primary=10f;
 		var minzoomorbitnodes=node.GetElementsByTagName("minzoom_orbit");
 		if(minzoomorbitnodes.Count>0)
-			cameramode.minzoom_orbit=float.Parse(minzoomorbitnodes[0].InnerText);
-		else cameramode.minzoom_orbit=1;
+			config.minzoom_orbit=float.Parse(minzoomorbitnodes[0].InnerText);
+		else config.minzoom_orbit=1;
 		var maxzoomorbitnodes=node.GetElementsByTagName("maxzoom_orbit");
 		if(maxzoomorbitnodes.Count>0)
-			cameramode.maxzoom_orbit=float.Parse(maxzoomorbitnodes[0].InnerText);
-		else cameramode.maxzoom_orbit=10;
+			config.maxzoom_orbit=float.Parse(maxzoomorbitnodes[0].InnerText);
+		else config.maxzoom_orbit=10;
 		var mouseorbit=camera.GetComponent<MouseOrbit>();
 		if(mouseorbit)
 		{
 			if(setcameraposition)
 			{
-				camera.transform.position=cameramode.initcamerapos;
-				camera.transform.rotation=cameramode.initcamerarot;
+				camera.transform.position=config.initcamerapos;
+				camera.transform.rotation=config.initcamerarot;
 			}
 			mouseorbit.SetRotation(camera.transform.rotation);
 			MouseOrbit.distance=float.Parse(node.GetInnerText("camera_distance"));
@@ -96,64 +96,64 @@ public class CameraConfig
 				MouseOrbit.distance2=float.Parse(node.GetInnerText("camera_distance2"));
 			else MouseOrbit.distance2=MouseOrbit.distance;
 		}
-		var nodes6=node.GetElementsByTagName("orbitcenter");
-		cameramode.orbitcenter=((XmlElement)nodes6[0]).LoadVect();
-		var nodes7=node.GetElementsByTagName("railpos0");
-		cameramode.railpos0=((XmlElement)nodes7[0]).LoadVect();
-		var nodes8=node.GetElementsByTagName("railpos1");
-		cameramode.railpos1=((XmlElement)nodes8[0]).LoadVect();
+		var orbitcenternodes=node.GetElementsByTagName("orbitcenter");
+		config.orbitcenter=((XmlElement)orbitcenternodes[0]).LoadVect();
+		var railpos0nodes=node.GetElementsByTagName("railpos0");
+		config.railpos0=((XmlElement)railpos0nodes[0]).LoadVect();
+		var railpos1nodes=node.GetElementsByTagName("railpos1");
+		config.railpos1=((XmlElement)railpos1nodes[0]).LoadVect();
 		
-		cameramode.fixed_camera_direction_forward=(Triple.Direction)System.Enum.Parse(
+		config.fixed_camera_direction_forward=(Triple.Direction)System.Enum.Parse(
 			typeof(Triple.Direction),node.GetInnerText( "fixed_camera_direction_forward" ));
-		cameramode.fixed_camera_direction_up=(Triple.Direction)System.Enum.Parse(
+		config.fixed_camera_direction_up=(Triple.Direction)System.Enum.Parse(
 			typeof(Triple.Direction),node.GetInnerText( "fixed_camera_direction_up" ));
-		return cameramode;
+		return config;
 	}
 	public XmlElement Save(XmlDocument xmlDoc)
 	{
-		var cameramodenode=xmlDoc.CreateElement(this.GetType().Name);
+		var confignode=xmlDoc.CreateElement(this.GetType().Name);
 		var camera_mode_node=xmlDoc.CreateElement("camera_mode");
 		camera_mode_node.InnerText=EnumStrings<CameraMode>.GetString((int)cameramode);
-		cameramodenode.AppendChild(camera_mode_node);
-		var camera1=xmlDoc.CreateElement("fixposition");
-		camera1.InnerText=fixposition.ToString();
-		cameramodenode.AppendChild(camera1);
-		var camera2=xmlDoc.CreateElement("fixrotation");
-		camera2.InnerText=fixrotation.ToString();
-		cameramodenode.AppendChild(camera2);
-		var camera3=xmlDoc.CreateElement("fixzoom");
-		camera3.InnerText=fixzoom.ToString();
-		cameramodenode.AppendChild(camera3);
-		cameramodenode.AppendChild(initcamerapos.Save(xmlDoc,"camera_position"));
-		cameramodenode.AppendChild(initcamerarot.Save(xmlDoc,"camera_rotation"));
-		XmlElement elem5=xmlDoc.CreateElement("maxzoom_primary");
-		elem5.InnerText=maxzoom_primary.ToString();
-		cameramodenode.AppendChild(elem5);
-		XmlElement elem6=xmlDoc.CreateElement("minzoom_primary");
-		elem6.InnerText=minzoom_primary.ToString();
-		cameramodenode.AppendChild(elem6);
-		XmlElement elem7=xmlDoc.CreateElement("maxzoom_orbit");
-		elem7.InnerText=maxzoom_orbit.ToString();
-		cameramodenode.AppendChild(elem7);
-		XmlElement elem8=xmlDoc.CreateElement("minzoom_orbit");
-		elem8.InnerText=minzoom_orbit.ToString();
-		cameramodenode.AppendChild(elem8);
+		confignode.AppendChild(camera_mode_node);
+		var fixpositionnode=xmlDoc.CreateElement("fixposition");
+		fixpositionnode.InnerText=fixposition.ToString();
+		confignode.AppendChild(fixpositionnode);
+		var fixrotationnode=xmlDoc.CreateElement("fixrotation");
+		fixrotationnode.InnerText=fixrotation.ToString();
+		confignode.AppendChild(fixrotationnode);
+		var fixzoomnode=xmlDoc.CreateElement("fixzoom");
+		fixzoomnode.InnerText=fixzoom.ToString();
+		confignode.AppendChild(fixzoomnode);
+		confignode.AppendChild(initcamerapos.Save(xmlDoc,"camera_position"));
+		confignode.AppendChild(initcamerarot.Save(xmlDoc,"camera_rotation"));
+		XmlElement maxzoomprimarynode=xmlDoc.CreateElement("maxzoom_primary");
+		maxzoomprimarynode.InnerText=maxzoom_primary.ToString();
+		confignode.AppendChild(maxzoomprimarynode);
+		XmlElement minzoomprimarynode=xmlDoc.CreateElement("minzoom_primary");
+		minzoomprimarynode.InnerText=minzoom_primary.ToString();
+		confignode.AppendChild(minzoomprimarynode);
+		XmlElement maxzoomorbitnode=xmlDoc.CreateElement("maxzoom_orbit");
+		maxzoomorbitnode.InnerText=maxzoom_orbit.ToString();
+		confignode.AppendChild(maxzoomorbitnode);
+		XmlElement minzoomorbitnode=xmlDoc.CreateElement("minzoom_orbit");
+		minzoomorbitnode.InnerText=minzoom_orbit.ToString();
+		confignode.AppendChild(minzoomorbitnode);
 		XmlElement camera_distance=xmlDoc.CreateElement("camera_distance");
 		camera_distance.InnerText=MouseOrbit.distance.ToString();
-		cameramodenode.AppendChild(camera_distance);
+		confignode.AppendChild(camera_distance);
 		XmlElement camera_distance2=xmlDoc.CreateElement("camera_distance2");
 		camera_distance2.InnerText=MouseOrbit.distance2.ToString();
-		cameramodenode.AppendChild(camera_distance2);
-		cameramodenode.AppendChild(orbitcenter.Save(xmlDoc,"orbitcenter"));
-		cameramodenode.AppendChild(railpos0.Save(xmlDoc,"railpos0"));
+		confignode.AppendChild(camera_distance2);
+		confignode.AppendChild(orbitcenter.Save(xmlDoc,"orbitcenter"));
+		confignode.AppendChild(railpos0.Save(xmlDoc,"railpos0"));
 		
-		cameramodenode.AppendChild(railpos1.Save(xmlDoc,"railpos1"));
-		XmlElement rotation3=xmlDoc.CreateElement("fixed_camera_direction_forward");
-		rotation3.InnerText=fixed_camera_direction_forward.ToString();
-		cameramodenode.AppendChild(rotation3);
-		XmlElement rotation4=xmlDoc.CreateElement("fixed_camera_direction_up");
-		rotation4.InnerText=fixed_camera_direction_up.ToString();
-		cameramodenode.AppendChild(rotation4);
-		return cameramodenode;
+		confignode.AppendChild(railpos1.Save(xmlDoc,"railpos1"));
+		XmlElement forwarddirectionnode=xmlDoc.CreateElement("fixed_camera_direction_forward");
+		forwarddirectionnode.InnerText=fixed_camera_direction_forward.ToString();
+		confignode.AppendChild(forwarddirectionnode);
+		XmlElement updirectionnode=xmlDoc.CreateElement("fixed_camera_direction_up");
+		updirectionnode.InnerText=fixed_camera_direction_up.ToString();
+		confignode.AppendChild(updirectionnode);
+		return confignode;
 	}
 }

@@ -70,9 +70,9 @@ public class Entity : MonoBehaviour
 	public void OnStart()
 	{
 		Type type = data.type;
-		ConstructorInfo conon = type.GetConstructor(new Type[] {});
+		ConstructorInfo constructor = type.GetConstructor(new Type[] {});
 
-		controller = (EntityController)conon.Invoke(new object[] {});
+		controller = (EntityController)constructor.Invoke(new object[] {});
 		controller.Parent = this;
 		
 		controller.UpdatePosition();
@@ -255,8 +255,8 @@ public class Entity : MonoBehaviour
 		if (attributes.Length == 0) {
 			return true;
 		}
-		LocationAttribute small_att = (LocationAttribute)attributes[0];
-		foreach (Position.Location loc in small_att.Locations) {
+		LocationAttribute location_att = (LocationAttribute)attributes[0];
+		foreach (Position.Location loc in location_att.Locations) {
 			if (loc == l) {
 				return true;
 			}
@@ -274,8 +274,8 @@ public class Entity : MonoBehaviour
 		if (attributes.Length == 0) {
 			return false;
 		}
-		LocationAttribute small_att = (LocationAttribute)attributes[0];
-		foreach (Position.Location loc in small_att.Locations) {
+		LocationAttribute location_att = (LocationAttribute)attributes[0];
+		foreach (Position.Location loc in location_att.Locations) {
 			if (loc == Position.Location.volume) {
 				return true;
 			}

@@ -167,33 +167,33 @@ public class EntityData {
 		}
 		XmlElement returnelement = xmlDoc.CreateElement(this.GetType().Name);
 
-		XmlElement y = xmlDoc.CreateElement("type");
-		y.InnerText = type.Name;
-		returnelement.AppendChild(y);
+		XmlElement typenode = xmlDoc.CreateElement("type");
+		typenode.InnerText = type.Name;
+		returnelement.AppendChild(typenode);
 		
-		XmlElement s = xmlDoc.CreateElement("state");
-		s.InnerText = EnumStrings<State>.GetString((int) state);
-		returnelement.AppendChild(s);
+		XmlElement statenode = xmlDoc.CreateElement("state");
+		statenode.InnerText = EnumStrings<State>.GetString((int) state);
+		returnelement.AppendChild(statenode);
 
 		returnelement.AppendChild(position.Save(xmlDoc));
 		
-		XmlElement a = xmlDoc.CreateElement("faceorientation_forward");
-		a.InnerText = EnumStrings<Triple.Direction>.GetString((int) faceorientation_forward);
-		returnelement.AppendChild(a);
+		XmlElement forwardnode = xmlDoc.CreateElement("faceorientation_forward");
+		forwardnode.InnerText = EnumStrings<Triple.Direction>.GetString((int) faceorientation_forward);
+		returnelement.AppendChild(forwardnode);
 		
-		XmlElement x = xmlDoc.CreateElement("faceorientation_right");
-		x.InnerText = EnumStrings<Triple.Direction>.GetString((int) faceorientation_right);
-		returnelement.AppendChild(x);
+		XmlElement rightnode = xmlDoc.CreateElement("faceorientation_right");
+		rightnode.InnerText = EnumStrings<Triple.Direction>.GetString((int) faceorientation_right);
+		returnelement.AppendChild(rightnode);
 		
-		XmlElement b = xmlDoc.CreateElement("faceorientation_moveforward");
-		b.InnerText = EnumStrings<Triple.Direction>.GetString((int) faceorientation_moveforward);
-		returnelement.AppendChild(b);
+		XmlElement moveforwardnode = xmlDoc.CreateElement("faceorientation_moveforward");
+		moveforwardnode.InnerText = EnumStrings<Triple.Direction>.GetString((int) faceorientation_moveforward);
+		returnelement.AppendChild(moveforwardnode);
 
 		returnelement.AppendChild(paper.Save(xmlDoc));
 		
-		XmlElement f = xmlDoc.CreateElement("sleep");
-		f.InnerText = sleep.ToString();
-		returnelement.AppendChild(f);
+		XmlElement sleepnode = xmlDoc.CreateElement("sleep");
+		sleepnode.InnerText = sleep.ToString();
+		returnelement.AppendChild(sleepnode);
 
 		XmlElement id = xmlDoc.CreateElement("id");
 		id.InnerText = GetID().ToString();
@@ -235,8 +235,8 @@ public class EntityData {
 		// Sort each so the entities closest are at [0]
 		UnityEngine.Vector3 vp = point.ToVector();
 		for (int i = 0; i < ret.Count; i++) {
-			List<EntityData> entook = ret[i];
-			ret[i] = entook.OrderBy(e => UnityEngine.Vector3.Distance(e.position.volume.location.ToVector(), vp)).ToList();
+			List<EntityData> beam = ret[i];
+			ret[i] = beam.OrderBy(e => UnityEngine.Vector3.Distance(e.position.volume.location.ToVector(), vp)).ToList();
 		}
 
 		return ret;

@@ -45,10 +45,10 @@ public class GeometryBuilder
         {
             TryGenerateNew();
         }
-        var keys = new List<Level>(levels.Values);
-        RemoveFaceDisconnected(keys);
+        var shapes = new List<Level>(levels.Values);
+        RemoveFaceDisconnected(shapes);
 
-        foreach (var level in keys)
+        foreach (var level in shapes)
         {
             UnityEngine.Debug.Log(PrintShape(level));
         }

@@ -512,12 +512,12 @@ public class Level {
 		}
 
 		// camera configuration
-		CameraConfig camerapositionAttr;
+		CameraConfig cameraconfig;
 		XmlNodeList cameraConfigNodeList = node.GetElementsByTagName (typeof(CameraConfig).Name);
 		if (cameraConfigNodeList.Count > 0) {
-			camerapositionAttr = CameraConfig.Load ((XmlElement)cameraConfigNodeList [0], loadCameraPosition);
+			cameraconfig = CameraConfig.Load ((XmlElement)cameraConfigNodeList [0], loadCameraPosition);
 		} else {
-			camerapositionAttr = new CameraConfig ();
+			cameraconfig = new CameraConfig ();
 		}
 
 		// read voxel configuration
@@ -546,10 +546,10 @@ public class Level {
 			
 		// go through camera hints
 		Dictionary<Face, List<Vector3>> camerahints = null;
-		XmlNodeList camerahintss = node.GetElementsByTagName ("camerahints");
-		if (camerahintss.Count > 0) {
+		XmlNodeList camerahintsList = node.GetElementsByTagName ("camerahints");
+		if (camerahintsList.Count > 0) {
 			camerahints = new Dictionary<Face, List<Vector3>>();
-			foreach(XmlElement hintele in camerahintss[0].ChildNodes){
+			foreach(XmlElement hintele in camerahintsList[0].ChildNodes){
 				Face f = Face.Load ((XmlElement)hintele.GetElementsByTagName("face")[0]);
 				Vector3 v = MyExtensions.LoadVect((XmlElement)hintele.GetElementsByTagName("point")[0]);
 				if (!camerahints.ContainsKey(f)){
@@ -562,7 +562,7 @@ public class Level {
 		Level result = new Level (numrender, musicname,
 		                          points,
 		                          facetiles,
-		                          camerapositionAttr,
+		                          cameraconfig,
 		                          camerahints,
 		                          fogdensity,
 		                          pcfogdensity,
@@ -1533,24 +1533,24 @@ public List<EntityData> GetEntsAtFacesAround(Edge e){
 		if (ballpositions == null || whalepositions == null)
 			Debug.LogError ("ballpositions or whalepositions is null");
 		
-		List<EntityData> w = GetEntsOfType (typeof(Ball));
+		List<EntityData> balls = GetEntsOfType (typeof(Ball));
 
-		if (ballpositions.Count != w.Count)
-			Debug.LogError ("ballpositions has length " + ballpositions.Count + " , but balls has length " + w.Count);
+		if (ballpositions.Count != balls.Count)
+			Debug.LogError ("ballpositions has length " + ballpositions.Count + " , but balls has length " + balls.Count);
 
-		for (int i = 0; i < w.Count; i++) {
-			EntityData ent = w[i];
+		for (int i = 0; i < balls.Count; i++) {
+			EntityData ent = balls[i];
 			Triple pos = ballpositions[i];
 			ent.position = new Position(pos, ent.position.layer);
 			ent.entity.controller.UpdatePosition();
 		}
 		ballpositions = null;
 		
-		List<EntityData> ww = GetEntsOfType (typeof(Whale));
-		if (whalepositions.Count != ww.Count)
-			Debug.LogError ("whalepositions has length " + whalepositions.Count + " , but balls has length " + ww.Count);
-		for (int i = 0; i < ww.Count; i++) {
-			EntityData ent = ww[i];
+		List<EntityData> whales = GetEntsOfType (typeof(Whale));
+		if (whalepositions.Count != whales.Count)
+			Debug.LogError ("whalepositions has length " + whalepositions.Count + " , but balls has length " + whales.Count);
+		for (int i = 0; i < whales.Count; i++) {
+			EntityData ent = whales[i];
 			Triple pos = whalepositions[i];
 			ent.position = new Position(pos, ent.position.layer);
 			ent.entity.controller.UpdatePosition();

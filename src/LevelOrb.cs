@@ -238,15 +238,15 @@ public class LevelOrb : MonoBehaviour {
 	void Update () {
 		Ray ray = new Ray(Camera.main.transform.position, Camera.main.transform.forward);
 		RaycastHit hit;
-		bool xx = Physics.Raycast(ray, out hit, Camera.main.transform.position.magnitude);
+		bool hitsomething = Physics.Raycast(ray, out hit, Camera.main.transform.position.magnitude);
 
-		if(xx && hit.collider.gameObject==this.gameObject) {
+		if(hitsomething && hit.collider.gameObject==this.gameObject) {
 			OnSightOver();
 		} else if(sightover) {
 			OnSightExit();
 		}
 
-		sightover = xx && hit.collider.gameObject==this.gameObject;
+		sightover = hitsomething && hit.collider.gameObject==this.gameObject;
 	}
 
 	bool sightover = false;

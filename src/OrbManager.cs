@@ -128,7 +128,7 @@ public static class OrbManager {
 
     public static bool IsLocked (string level)
     {
-        OrbSystemData den = (OrbSystemData)UnityEngine.Object.FindObjectOfType (typeof(OrbSystemData));
+        OrbSystemData orbsystem = (OrbSystemData)UnityEngine.Object.FindObjectOfType (typeof(OrbSystemData));
 
         bool iscompleted = IsCompleted (level);
 
@@ -141,7 +141,7 @@ public static class OrbManager {
         // determine if there's an incomplete node leading to it
         bool adjacent_to_incomplete = false;
 
-        foreach (OrbSystemData.OrbEdge edge in den.edges)
+        foreach (OrbSystemData.OrbEdge edge in orbsystem.edges)
         {
             if (edge.b.transform.name == level)
             {

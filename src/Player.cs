@@ -673,10 +673,10 @@ public class Player : EntityController {
 		MockMovement(p, ref playerdata, oldface, invertforward, invertright);
 		UpdatePosition(playerdata);
 
-		var faceindex = p.face;
-		var frozen = !voxel.level.frozen && voxel.level.HasEntsSittingOnFaceOfTypes(faceindex, typeof(FreezeTrigger));
+		var newface = p.face;
+		var frozen = !voxel.level.frozen && voxel.level.HasEntsSittingOnFaceOfTypes(newface, typeof(FreezeTrigger));
 		var oldvol = oldface.NormalVolume();
-		var newvol = faceindex.NormalVolume();
+		var newvol = newface.NormalVolume();
 		
 		List<EntityData> ents;
 		ents = level.GetEntitiesOn(p.face);
@@ -689,8 +689,8 @@ public class Player : EntityController {
 		}
 
 		bool ret = true;
-		if(oldface.parent.Equals(faceindex.parent)) {
-			Triple svol = oldface.NormalVolume().Move(faceindex.side);
+		if(oldface.parent.Equals(newface.parent)) {
+			Triple svol = oldface.NormalVolume().Move(newface.side);
 
 			Triple.Direction edgedir = (svol-oldvol).ToDirection();
 			Triple.Direction playermovedir = (newvol-svol).ToDirection();
@@ -717,22 +717,22 @@ public class Player : EntityController {
 
 			ret = ret && ApplyForce(newvol, playermovedir, frozen ? Triple.Direction.MAX : edgegravity, playerdata, mock, true);
 			if(!mock && !frozen) voxel.level.OnVolumeModified();
-			ret = ret && CanPlayerSitAt(faceindex);
+			ret = ret && CanPlayerSitAt(newface);
 			if(mock) voxel.level.RestoreBallAndWhalePosition();
 			
 
-		} else if(oldface.side == faceindex.side) {
+		} else if(oldface.side == newface.side) {
 			Triple.Direction edgedir = (newvol-oldvol).ToDirection();
-			Triple.Direction playergravity = faceindex.side.Invert();
+			Triple.Direction playergravity = newface.side.Invert();
 			
 
 			if(mock) voxel.level.SaveBallAndWhalePositions();
 			ret = ret && ApplyForce(newvol, edgedir, frozen ? Triple.Direction.MAX : playergravity, playerdata, mock, true);
 			if(!mock && !frozen) voxel.level.OnVolumeModified();
-			ret = ret && CanPlayerSitAt(faceindex);
+			ret = ret && CanPlayerSitAt(newface);
 			if(mock) voxel.level.RestoreBallAndWhalePosition();
 		} else {
-			ret = ret && CanPlayerSitAt(faceindex);
+			ret = ret && CanPlayerSitAt(newface);
 		}
 
 		if(ret) {

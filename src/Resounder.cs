@@ -313,8 +313,8 @@ public class ResounderManager : EntityController
 			for(int i = 0 ; i < 4; i++)
 			{
 				int id = int.Parse(resounderids[i]);
-				EntityData index = voxel.level.GetEntityWithID(id);
-				resounders.Add(index);
+				EntityData resounder = voxel.level.GetEntityWithID(id);
+				resounders.Add(resounder);
 			}
 		}
 		
@@ -491,8 +491,8 @@ public class Whale : EntityController
 		float distance = camtoball.magnitude;
 		bool testvisibility = true;
 
-		RaycastHit target;
-		if(distance >= .5f && Physics.Raycast(camray, out target, distance - .5f, 16640))
+		RaycastHit hit;
+		if(distance >= .5f && Physics.Raycast(camray, out hit, distance - .5f, 16640))
 		{
 			testvisibility = false;
 		}

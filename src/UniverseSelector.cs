@@ -49,8 +49,8 @@ public class UniverseSelector : MonoBehaviour
 	public void zoomoutcomplete()
 	{
 		OrbManager.ZoomingOut = false;
-		GameObject cam = UnityEngine.GameObject.Find(OrbManager.ZoomingOutName);
-		cam.GetComponent<LevelOrb>().highlighted = false;
+		GameObject orb = UnityEngine.GameObject.Find(OrbManager.ZoomingOutName);
+		orb.GetComponent<LevelOrb>().highlighted = false;
 	}
 	
 	void ZoomOutUpdate ()
@@ -68,13 +68,13 @@ public class UniverseSelector : MonoBehaviour
             }
 
 
-			GameObject cam = UnityEngine.GameObject.Find(OrbManager.ZoomingOutName);
+			GameObject orb = UnityEngine.GameObject.Find(OrbManager.ZoomingOutName);
 
-			if (cam != null)
+			if (orb != null)
 			{
 				// match the transform in level editor
-				cam.transform.rotation = Quaternion.LookRotation(-cam.transform.position, cameraComponent.transform.up) * Quaternion.Inverse(OrbManager.ZoomingFromRot);
-				GameObject obj = cam.transform.FindChild("GlobeContents").gameObject;
+				orb.transform.rotation = Quaternion.LookRotation(-orb.transform.position, cameraComponent.transform.up) * Quaternion.Inverse(OrbManager.ZoomingFromRot);
+				GameObject obj = orb.transform.FindChild("GlobeContents").gameObject;
                 PosRotDatabase.CameraStruct cs = PosRotDatabase.Get(OrbManager.ZoomingOutName);
                 
                 Vector3 gamecamerapos = (OrbManager.ZoomingFromPos - cs.centroidoffset) * cs.radiusmultipler;

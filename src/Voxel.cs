@@ -428,15 +428,15 @@ public class Voxel : MonoBehaviour {
     }
     
     public static void ResetMessages(){
-		Voxel v2 = GameObject.Find("Voxel").GetComponent<Voxel>();
-        v2.stopsuccessfailcoroutines();
-        GameObject go = v2.LevelCompleteText_Game;
+		Voxel voxel = GameObject.Find("Voxel").GetComponent<Voxel>();
+        voxel.stopsuccessfailcoroutines();
+        GameObject go = voxel.LevelCompleteText_Game;
         if(go != null){
             go.active = false;
             go.GetComponent<Animation>().Stop();
             go.renderer.material.color = new Color(1,1,1,0);
         }
-		Transform t = v2.LevelFailText_Game.transform;
+		Transform t = voxel.LevelFailText_Game.transform;
         for (int i = 0; i < t.childCount; i++) {
             GameObject gc = t.GetChild(i).gameObject;
             gc.active = false;

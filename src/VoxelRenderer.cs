@@ -187,10 +187,10 @@ public class VoxelRenderer : MonoBehaviour {
 
         // Attach the static object meshes      
         var serializer = new System.Xml.Serialization.XmlSerializer(typeof(SerializableDictionary<int, string>));
-        TextAsset f = (TextAsset)Resources.Load(CacheManager.FilePath_StaticObjectMaterialsDict_ResPath(LevelLoader.levelname), typeof(TextAsset));
-        var w = new System.IO.StringReader(f.text);
-        var MaterialNameByID = (SerializableDictionary<int, string>)serializer.Deserialize(w);
-        w.Close();
+        TextAsset materialsasset = (TextAsset)Resources.Load(CacheManager.FilePath_StaticObjectMaterialsDict_ResPath(LevelLoader.levelname), typeof(TextAsset));
+        var reader = new System.IO.StringReader(materialsasset.text);
+        var MaterialNameByID = (SerializableDictionary<int, string>)serializer.Deserialize(reader);
+        reader.Close();
 
         meshindex = -1;
         while (true) {
@@ -343,7 +343,7 @@ public class VoxelRenderer : MonoBehaviour {
 		}
 		
 		List<Vector3> newverts = new List<Vector3>();
-        List<Color> submitt_colors = new List<Color>();
+        List<Color> newcolors = new List<Color>();
         List<Vector3> newnorms = new List<Vector3>();
 		List<int> newverticesids = new List<int>(); // returns the index of the vertices that the mesh should have
 		List<Vector4> newtangents = new List<Vector4>();
@@ -379,7 +379,7 @@ public class VoxelRenderer : MonoBehaviour {
 			// Add renderable triangles to mesh
 			newverts.Add(point);
 			newnorms.Add(norm);
-            submitt_colors.Add(basecolor);
+            newcolors.Add(basecolor);
 			newverticesids.Add(i);
 			newuv.Add(uvv);
 			newtangents.Add(tangent);
@@ -387,7 +387,7 @@ public class VoxelRenderer : MonoBehaviour {
 		}
 		
 		mesh.vertices = newverts.ToArray();
-        mesh.colors = submitt_colors.ToArray();
+        mesh.colors = newcolors.ToArray();
 		mesh.normals = newnorms.ToArray();
 		mesh.triangles = newverticesids.ToArray();
 		mesh.uv = newuv.ToArray();
@@ -428,14 +428,14 @@ public class VoxelRenderer : MonoBehaviour {
 	}
 	
 	// for each face, create the vertices of a smooth face
-	private void AddFaceMesh(MeshData d, Face f, int faceindex) {
+	private void AddFaceMesh(MeshData d, Face f, int tileindex) {
         float beveled_distance_ratio = bevelratio;
 
         // don't generate for inner faces
         if (level.HasPoint(f.NormalVolume()))
             return;
 
-        Vector2 base_tile_index = new Vector2(faceindex % tiles_per_row * tile_scale_factor, faceindex / tiles_per_row * tile_scale_factor);
+        Vector2 base_tile_index = new Vector2(tileindex % tiles_per_row * tile_scale_factor, tileindex / tiles_per_row * tile_scale_factor);
 
         Vector3 center_world = f.Center(cubesize);
         Vector2 center_texture = base_tile_index + (Vector2.one * tile_scale_factor / tiles_per_row);
@@ -443,9 +443,9 @@ public class VoxelRenderer : MonoBehaviour {
         Pair<Triple.Direction> tangentdirs = f.TangentDirections();
         Vector3 world_x = tangentdirs.x.ToVector() * cubesize / tiles_per_row;
         Vector3 world_y = tangentdirs.y.ToVector() * cubesize / tiles_per_row;
-        float y_flipped_ratio = 0.96875f; // the ratio of inner tile to entire tile
-        Vector2 texture_x = y_flipped_ratio * new Vector2(1f, 0f) * tile_scale_factor / tiles_per_row;
-        Vector2 texture_y = y_flipped_ratio * new Vector2(0f, 1f) * tile_scale_factor / tiles_per_row;
+        float inner_tile_ratio = 0.96875f; // the ratio of inner tile to entire tile
+        Vector2 texture_x = inner_tile_ratio * new Vector2(1f, 0f) * tile_scale_factor / tiles_per_row;
+        Vector2 texture_y = inner_tile_ratio * new Vector2(0f, 1f) * tile_scale_factor / tiles_per_row;
 
         
         System.Func<Vector2, Vector3> worldlocation = (v) => {

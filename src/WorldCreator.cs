@@ -70,12 +70,12 @@ public class WorldCreator : MonoBehaviour
             GameObject t = (GameObject)Instantiate(WorldPrefab, points[i], Quaternion.identity);
             t.transform.parent = graphphysics.vertexcontainer.transform;
             t.transform.name = tree.nodes[i];
-            LevelOrb text = t.GetComponent<LevelOrb>();
-            if (tree.nodes.Count == 1) text.snap = false;
-            orbsystemdata.vertices[i] = text;
-            text.levelname = tree.nodes[i];
+            LevelOrb levelorb = t.GetComponent<LevelOrb>();
+            if (tree.nodes.Count == 1) levelorb.snap = false;
+            orbsystemdata.vertices[i] = levelorb;
+            levelorb.levelname = tree.nodes[i];
             worldorbs.Add(t);
-            if (text.levelname == OrbManager.ZoomingOutName)
+            if (levelorb.levelname == OrbManager.ZoomingOutName)
             {
                 t.tag = "static";
             }
@@ -104,10 +104,10 @@ public class WorldCreator : MonoBehaviour
         for (int i = 0; i < tree.nodes.Count; i++)
         { 
             GameObject t = worldorbs[i];
-            LevelOrb text = t.GetComponent<LevelOrb>();
-            bool completed = levelaccessmanager.IsCompleted(text.levelname);
-            bool locked = levelaccessmanager.IsLocked(text.levelname);
-            bool played = OrbManager.IsPlayed(text.levelname);
+            LevelOrb levelorb = t.GetComponent<LevelOrb>();
+            bool completed = levelaccessmanager.IsCompleted(levelorb.levelname);
+            bool locked = levelaccessmanager.IsLocked(levelorb.levelname);
+            bool played = OrbManager.IsPlayed(levelorb.levelname);
             MetaData meta = t.GetComponent<MetaData>();
 			GameObject beams = t.transform.Find("Beams").gameObject;
             if (locked)
