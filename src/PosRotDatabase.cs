@@ -11,14 +11,14 @@ public static class PosRotDatabase
 	{
 		public readonly Vector3 pos;
 		public readonly Quaternion rot;
-        public readonly float radiusmultipler;
+        public readonly float radiusmultiplier;
         public readonly Vector3 centroidoffset;
 
 		public CameraStruct (Vector3 _pos, Quaternion _rot, float _radiusmultiplier, Vector3 _centroidoffset)
 		{
 			pos = _pos;
 			rot = _rot;
-            radiusmultipler = _radiusmultiplier;
+            radiusmultiplier = _radiusmultiplier;
             centroidoffset = _centroidoffset;
 		}
 	}
@@ -61,8 +61,8 @@ public static class PosRotDatabase
         {
             XmlDocument xmldoc = LoadXMLDoc();
             
-            XmlNode postrots = xmldoc.GetElementsByTagName("posrots") [0];
-            XmlNodeList levelposrots = postrots.ChildNodes;
+            XmlNode posrots = xmldoc.GetElementsByTagName("posrots") [0];
+            XmlNodeList levelposrots = posrots.ChildNodes;
 
             for (int i = 0; i < levelposrots.Count; i++)
             {
@@ -110,7 +110,7 @@ public static class PosRotDatabase
             levelposrotelement.AppendChild(rotquaternion);
 
             XmlElement radiusmultiplier = xmlDoc.CreateElement("radius");
-            radiusmultiplier.InnerText = cs.radiusmultipler.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            radiusmultiplier.InnerText = cs.radiusmultiplier.ToString(System.Globalization.CultureInfo.InvariantCulture);
             levelposrotelement.AppendChild(radiusmultiplier);
 
             XmlElement centroidoffset = cs.centroidoffset.Save(xmlDoc, "offset");

@@ -77,7 +77,7 @@ public class UniverseSelector : MonoBehaviour
 				GameObject obj = orb.transform.FindChild("GlobeContents").gameObject;
                 PosRotDatabase.CameraStruct cs = PosRotDatabase.Get(OrbManager.ZoomingOutName);
                 
-                Vector3 gamecamerapos = (OrbManager.ZoomingFromPos - cs.centroidoffset) * cs.radiusmultipler;
+                Vector3 gamecamerapos = (OrbManager.ZoomingFromPos - cs.centroidoffset) * cs.radiusmultiplier;
                 // calculate new position and new rotation
 
                 Vector3 worldgameCameraFromPos = obj.transform.TransformPoint(gamecamerapos);

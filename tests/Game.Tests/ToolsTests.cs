@@ -110,7 +110,7 @@ public class ToolsTests
 		PosRotDatabase.Load();
 		PosRotDatabase.CameraStruct cs = PosRotDatabase.Get("level0");
 		Assert.Equal(0f, (cs.pos - pos).magnitude, 4);
-		Assert.Equal(mul, cs.radiusmultipler, 4);
+		Assert.Equal(mul, cs.radiusmultiplier, 4);
 		Assert.Equal(0f, (cs.centroidoffset - off).magnitude, 4);
 		Assert.Equal(rot, cs.rot);
 		Assert.Equal(Vector3.zero, PosRotDatabase.Get("nowhere").pos);
@@ -124,7 +124,7 @@ public class ToolsTests
 			cs = PosRotDatabase.Get("level9");
 			Assert.Equal(new Vector3(1, 2, 3), cs.pos);
 			Assert.Equal(Quaternion.Euler(0, 90, 0), cs.rot);
-			Assert.Equal(0.25f, cs.radiusmultipler);
+			Assert.Equal(0.25f, cs.radiusmultiplier);
 			Assert.Equal(new Vector3(0.5f, 0, 1), cs.centroidoffset);
 			// loaded where ',' is the decimal separator and '.' groups digits, the file reads the same
 			CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone(), culture = CultureInfo.CurrentCulture;
@@ -133,13 +133,13 @@ public class ToolsTests
 			CultureInfo.CurrentCulture = comma;
 			try {
 				PosRotDatabase.Load();
-				Assert.Equal(0.25f, PosRotDatabase.Get("level9").radiusmultipler);
+				Assert.Equal(0.25f, PosRotDatabase.Get("level9").radiusmultiplier);
 			} finally {
 				CultureInfo.CurrentCulture = culture;
 			}
 			File.WriteAllText("Assets/Resources/Generated/PosRotDatabase.txt", "<posrots><level9>");
 			Assert.Contains("error: error loading", HostRun.Capture(PosRotDatabase.Load));
-			Assert.Equal(0f, PosRotDatabase.Get("level9").radiusmultipler);
+			Assert.Equal(0f, PosRotDatabase.Get("level9").radiusmultiplier);
 		});
 		Application.isEditor = true;
 		PosRotDatabase.Load(); // the project's database again, for whatever runs next
